@@ -182,9 +182,9 @@ namespace Agilent.Synthetic.DeviceDiscovery
 		/// <param name="ds">The settings to copy from</param>
 		public void UpdateFrom(ReceivedSettings ds)
 		{
-			// firmwareRevision and interfaceAddress are not copied here, so both keep the values
-			// this object already had.
+			// interfaceAddress is not copied here, so it keeps the value this object already had.
 			version = ds.Version;
+			firmwareRevision = ds.FirmwareRevision;
 			mac = MACAddress.Parse(ds.MAC);
 			model = ds.Model;
 			serialNumber = ds.SerialNumber;

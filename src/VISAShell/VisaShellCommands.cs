@@ -54,8 +54,9 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 
 				// if the default action key isn't there then create it and make OpenWebpage the default
 				string deflt = visaShell.GetValue("DefaultAction","").ToString();
-				// A default naming a deleted command subkey is reset the same way as an empty one.
-				if (deflt == "" ||  (new ArrayList(visaShell.GetSubKeyNames()).Contains(deflt) == false))
+				// A default naming a deleted command subkey is reset the same way as an empty one;
+				// the subkey is opened rather than its name compared, as registry names ignore case.
+				if (deflt == "" ||  visaShell.OpenSubKey(deflt) == null)
 					visaShell.SetValue("DefaultAction","OpenWebpage");
 			} catch (Exception) {}
 		}
@@ -82,8 +83,8 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 
 						// Without a SupportedModels subkey, models stays null and the command
 						// matches every model.
-						if (new ArrayList(cmdK.GetSubKeyNames()).Contains("SupportedModels")) {
-							RegistryKey clist = cmdK.OpenSubKey("SupportedModels");
+						RegistryKey clist = cmdK.OpenSubKey("SupportedModels");
+						if (clist != null) {
 							// Model patterns are the value names; the values themselves are not
 							// read.
 							models = clist.GetValueNames();
