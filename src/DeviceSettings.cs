@@ -368,7 +368,7 @@ namespace Agilent.Synthetic.DeviceDiscovery
 				Array.Copy(mac.Bytes, 0, sendBytes, baseByte + 4, 6);//MAC address
 				SetString(sendBytes, model, 16 - 4, 64);
 				SetString(sendBytes, serialNumber, 80 - 4, 64);
-				SetString(sendBytes, password, 312 - 4, 32);
+				SetString(sendBytes, password, 312, 32);//After the firmware revision
 
 				sendBytes[baseByte + 344] = dhcp ? (byte)0x01 : (byte)0x00;//Enable DHCP
 				sendBytes[baseByte + 345] = autoIP ? (byte)0x01 : (byte)0x00;//Enable Auto-IP

@@ -40,7 +40,7 @@ namespace Agilent.Synthetic.DeviceDiscovery
 						handler(System.Text.Encoding.ASCII.GetString(b));
 					}
 				}
-				catch (Exception) { }
+				catch (Exception) { handler(null); }
 			}
 		}
 		#endregion
@@ -267,8 +267,9 @@ namespace Agilent.Synthetic.DeviceDiscovery
 		}
 		private void GotFWUpdateStatus(string html)
 		{
-			// Any response that does not contain "has failed" is reported as success.
-			if (html.IndexOf("has failed") != -1)
+			// A failed request (null) or a response containing "has failed" is reported as failure;
+			// any other response as success.
+			if (html == null || html.IndexOf("has failed") != -1)
 			{
 				RaiseError("Firmware Update Failed");
 			}

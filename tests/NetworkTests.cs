@@ -107,7 +107,7 @@ namespace Agilent.Synthetic.DeviceDiscovery.Tests
 			Assert.Equal("DIS2", Encoding.ASCII.GetString(b, 4, 4));
 			Assert.Equal(2, b[Blobs.Base + 3]);
 			Assert.Equal(Blobs.Mac, new ArraySegment<byte>(b, Blobs.Base + 4, 6));
-			Assert.Equal("secret", Blobs.Text(b, 308));
+			Assert.Equal("secret", Blobs.Text(b, 312));
 			Assert.Equal(1, b[Blobs.Base + 344]);
 			Assert.Equal(0, b[Blobs.Base + 345]);
 			Assert.Equal("10.0.0.5", Blobs.Address(b, 348));

@@ -70,6 +70,7 @@ namespace Agilent.Synthetic.DeviceDiscovery.Tests
 		[Fact]
 		public void CommandsAreListedAndFoundForAModel()
 		{
+			Assert.Null(VISAShellCommands.DefaultCommand("N8241A"));
 			AddCommand("OpenWebpage", "http://$(IP)/", "");
 			AddCommand("ArbTool", "arb", "$(VISA)", "N824[0-9]A");
 			AddCommand("DcTool", "dc", "$(VISA)", "N8201A", "N821.A");

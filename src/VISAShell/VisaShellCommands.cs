@@ -42,6 +42,7 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 					RegistryKey ioKey = agilent.OpenSubKey("IO Libraries").OpenSubKey("CurrentVersion");
 					// Plain concatenation, so BaseDir must already end with a path separator.
 					string ioLibPath = ioKey.GetValue("BaseDir").ToString()+"InteractiveIO.exe";
+					ioKey.Close();
 					if (System.IO.File.Exists(ioLibPath)) {
 						RegistryKey intOk = visaShell.CreateSubKey("InteractiveIO");
 						intOk.SetValue("","Interactive IO");
@@ -54,9 +55,9 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 
 				// if the default action key isn't there then create it and make OpenWebpage the default
 				string deflt = visaShell.GetValue("DefaultAction","").ToString();
-				// A default naming a deleted command subkey is reset the same way as an empty one;
-				// the subkey is opened rather than its name compared, as registry names ignore case.
-				if (deflt == "" ||  visaShell.OpenSubKey(deflt) == null)
+				// A default naming only deleted command subkeys is reset the same way as an empty one;
+				// the subkeys are opened rather than their names compared, as registry names ignore case.
+				if (deflt == "" || Array.TrueForAll(deflt.Split(",".ToCharArray()), delegate(string name) { return visaShell.OpenSubKey(name) == null; }))
 					visaShell.SetValue("DefaultAction","OpenWebpage");
 			} catch (Exception) {}
 		}
@@ -155,7 +156,9 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 		/// <returns> the first command defiend in the default action.  null if there is no supported default command.</returns>
 		public static VISAShellCommand DefaultCommand(string model)
 		{
-			RegistryKey visaShell = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Agilent").OpenSubKey("VISAShell");
+			RegistryKey visaShell = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Agilent")?.OpenSubKey("VISAShell");
+			if (visaShell == null)
+				return null;
 			
 			// does it have entry for default model specific default?
 			string deflt = FindMatchingValue(visaShell,model);
@@ -163,6 +166,9 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 				deflt = visaShell.GetValue("DefaultAction","OpenWebpage").ToString(); // use generic default
 
 			RegistryKey defaultAction = visaShell.OpenSubKey(deflt);
+			if (defaultAction != null)
+				defaultAction.Close();
+			visaShell.Close();
 			
 			// A default may list several comma-separated commands; the first one that exists and
 			// supports the model wins, e.g. "InteractiveIO,OpenWebpage".

@@ -72,10 +72,10 @@ namespace Instruments
 				Console.WriteLine(MacText + ": identify " + (Identify ? "on" : "off"));
 				return;
 			}
-			// Offsets as GetSendSettingsBytes writes them for version 1 and version 2 blobs
+			// Offsets of the version 1 and version 2 layouts; in version 2 the password follows the firmware revision
 			bool v1 = b[baseByte + 3] == 1;
 			int flags = v1 ? 312 : 344, addresses = v1 ? 316 : 348;
-			if (Get(b, v1 ? 280 : 308, 32) != Password)
+			if (Get(b, v1 ? 280 : 312, 32) != Password)
 			{
 				Console.WriteLine(MacText + ": settings refused, wrong password");
 				return;
