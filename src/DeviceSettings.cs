@@ -418,14 +418,13 @@ namespace Agilent.Synthetic.DeviceDiscovery
 		/// </summary>
 		private void SetString(byte[] bytes, string str, int offset, int length)
 		{
-			string str2 = str;
 			if (str.Length > length - 1)
 			{
-				str2 = str.Substring(0, length - 1);
+				str = str.Substring(0, length - 1);
 			}
 			// ASCII encoding turns characters outside 7-bit ASCII into '?'.
-			Encoding.ASCII.GetBytes(str2, 0, str2.Length, bytes, baseByte + offset);
-			for (int i = str2.Length; i < length; i++)
+			Encoding.ASCII.GetBytes(str, 0, str.Length, bytes, baseByte + offset);
+			for (int i = str.Length; i < length; i++)
 			{
 				bytes[baseByte + offset + i] = 0;
 			}

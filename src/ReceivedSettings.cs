@@ -239,7 +239,6 @@ namespace Agilent.Synthetic.DeviceDiscovery
 		public void UpdateFirmware(string server, string filePath)
 		{
 			string file = "";
-			string ftpServer = server;
 			string user;
 			if (UserFromModel(Model, out user))
 			{
@@ -255,7 +254,7 @@ namespace Agilent.Synthetic.DeviceDiscovery
 				{
 					string page = "update_firmware.html?";
 
-					page = page + "ftpServer=" + ftpServer;
+					page = page + "ftpServer=" + server;
 					page = page + "&ftpUserPW=" + pass;
 					page = page + "&ftpUser=" + user;
 					page = page + "&ftpFirmwareFile=" + file;

@@ -18,8 +18,7 @@ namespace Agilent.Synthetic.DeviceDiscovery
 		{
 			get 
 			{
-				string str="";
-				return GetVersionFromFullName(Assembly.GetAssembly(typeof(VersionInfo)).FullName) + str;
+				return GetVersionFromFullName(Assembly.GetAssembly(typeof(VersionInfo)).FullName);
 			}
 		}
 
