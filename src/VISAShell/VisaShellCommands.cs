@@ -44,11 +44,11 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 					string ioLibPath = ioKey.GetValue("BaseDir").ToString()+"InteractiveIO.exe";
 					ioKey.Close();
 					if (System.IO.File.Exists(ioLibPath)) {
-						RegistryKey intOk = visaShell.CreateSubKey("InteractiveIO");
-						intOk.SetValue("","Interactive IO");
-						intOk.SetValue("Command",ioLibPath);
-						intOk.SetValue("Arguments","$(VISA)");
-						intOk.SetValue("Description","Connect to the instrument using Interactive IO");
+						RegistryKey interactiveIOKey = visaShell.CreateSubKey("InteractiveIO");
+						interactiveIOKey.SetValue("","Interactive IO");
+						interactiveIOKey.SetValue("Command",ioLibPath);
+						interactiveIOKey.SetValue("Arguments","$(VISA)");
+						interactiveIOKey.SetValue("Description","Connect to the instrument using Interactive IO");
 					}
 				} catch(Exception) {}
 
